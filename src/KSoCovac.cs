@@ -385,7 +385,8 @@ namespace KSoCovacBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException Coex)
+            // Mono reports a dead socket as an IOException rather than a CommunicationException.
+            catch (Exception Coex) when (Coex is CommunicationException || Coex is System.IO.IOException)
             {
                 p_data_out = 0;
                 p_txtError = Coex.Message;

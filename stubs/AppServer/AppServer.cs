@@ -13,7 +13,8 @@ using Mono.Data.Sqlite;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono sends a FaultException's text to the client only with exception details included.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServer : IKSoCovacWCF
     {
         static SqliteConnection db;
