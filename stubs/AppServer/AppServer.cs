@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using System.Text;
 using System.Threading;
 using KSoCovacBD.ServiceReference;
 using Mono.Data.Sqlite;
@@ -62,15 +61,12 @@ namespace AppServer
             return string.Join("\t", fields);
         }
 
-        static List<string> Rows(SqliteCommand cmd, int count)
+        static List<object> Rows(SqliteDataReader reader, int count)
         {
-            var rows = new List<string>();
-            using (var reader = cmd.ExecuteReader())
+            var rows = new List<object>();
+            while ((count == -1 || rows.Count < count) && reader.Read())
             {
-                while ((count == -1 || rows.Count < count) && reader.Read())
-                {
-                    rows.Add(Row(reader));
-                }
+                rows.Add(Row(reader));
             }
             return rows;
         }
@@ -106,11 +102,7 @@ namespace AppServer
                     {
                         return reader.RecordsAffected;
                     }
-                    var rows = new List<object>();
-                    while (reader.Read())
-                    {
-                        rows.Add(Row(reader));
-                    }
+                    var rows = Rows(reader, -1);
                     pDataOUT = rows.ToArray();
                     return rows.Count;
                 }
@@ -125,7 +117,10 @@ namespace AppServer
         public object AS_GetProviderNames()
         {
             CheckLogin();
-            return string.Join(",", Rows(Command("select name from sqlite_master where type = 'table'"), -1));
+            using (var reader = Command("select name from sqlite_master where type = 'table'").ExecuteReader())
+            {
+                return string.Join(",", Rows(reader, -1));
+            }
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
@@ -146,9 +141,12 @@ namespace AppServer
         {
             CheckLogin();
             string sql = CommandText == "" ? "select * from " + Table(ProviderName) : CommandText;
-            var rows = Rows(Command(sql, Params), Count);
-            RecsOut = rows.Count;
-            return string.Join("\n", rows);
+            using (var reader = Command(sql, Params).ExecuteReader())
+            {
+                var rows = Rows(reader, Count);
+                RecsOut = rows.Count;
+                return string.Join("\n", rows);
+            }
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
