@@ -101,16 +101,12 @@ namespace KSoCovacBD
                 }
                 return data1;
             }
-            catch (TimeoutException)
+            catch (TimeoutException TEX)
             {
+                // The server may already have applied the delta, so it is not sent again: the
+                // channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                object data1;
-                data1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (data1 == null)
-                {
-                    return DBNull.Value;
-                }
-                return data1;
+                throw new COMException(TEX.GetType().FullName + TEX.Message);
             }
             catch (Exception EX)
             {
@@ -621,14 +617,12 @@ namespace KSoCovacBD
                 pDataOUT = pDataOUTX;
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException TEX)
             {
-                InicializaServer();//se reprogramo controlar exception y volver a solicitar datos para tener la nueva instancia del server
-                object[] pDataXX = (object[])pDataIN;
-                object[] pDataOUTX;
-                int res = com.EjecutarSQL(pDataXX, out pDataOUTX, out pStError);
-                pDataOUT = pDataOUTX;
-                return res;
+                // The server may already have run the statement, so it is not sent again: the
+                // channel is rebuilt for the next call and the timeout is reported.
+                InicializaServer();
+                throw new COMException(TEX.GetType().FullName + "  " + TEX.Message);
             }
             catch (Exception EX)
             {

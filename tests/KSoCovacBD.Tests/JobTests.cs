@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KSoCovacBD.Tests
@@ -54,6 +56,18 @@ namespace KSoCovacBD.Tests
             return ks.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
         }
 
+        /// <summary>
+        /// Makes each insert into table lenta slow and the channel's timeout short, so that the
+        /// server runs the insert after the client has stopped waiting for it.
+        /// </summary>
+        void SlowInsertsAndShortTimeout()
+        {
+            ks.EjecutarSQL(new object[] { "create table big(x); create table lenta(a, b); create trigger lenta_big after insert on lenta begin select count(*) from big a, big b; end" }, out rows, out error);
+            ks.EjecutarSQL(new object[] { "insert into big with recursive c(x) as (select 1 union all select x + 1 from c where x < 10000) select x from c" }, out rows, out error);
+            var channel = (IContextChannel)typeof(KSoCovac).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ks);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(100);
+        }
+
         [Fact]
         public void ProgramLogin_AcceptsTheRightPasswordOnly()
         {
@@ -74,6 +88,10 @@ namespace KSoCovacBD.Tests
             Assert.Equal(new object[] { "1\tuno", "2\tdos" }, rows);
             Assert.Equal(-1, ks.EjecutarSQL(new object[] { "select * from nada" }, out rows, out error));
             Assert.Contains("no such table: nada", error);
+            SlowInsertsAndShortTimeout();
+            Assert.Throws<COMException>(() => ks.EjecutarSQL(new object[] { "insert into lenta values (1, 'uno')" }, out rows, out error));
+            ks.EjecutarSQL(new object[] { "select * from lenta" }, out rows, out error);
+            Assert.Equal(new object[] { "1\tuno" }, rows);
         }
 
         [Fact]
@@ -105,6 +123,10 @@ namespace KSoCovacBD.Tests
             object result = ks.AS_ApplyUpdates("u", "1\totro", 0, out errors, ref owner);
             Assert.Equal(1, errors);
             Assert.Contains("UNIQUE constraint failed", (string)result);
+            SlowInsertsAndShortTimeout();
+            Assert.Throws<COMException>(() => ks.AS_ApplyUpdates("lenta", "1\tuno", 0, out errors, ref owner));
+            ks.EjecutarSQL(new object[] { "select * from lenta" }, out rows, out error);
+            Assert.Equal(new object[] { "1\tuno" }, rows);
         }
 
         [Fact]
@@ -203,6 +225,9 @@ namespace KSoCovacBD.Tests
             Login();
             Stop();
             Start();
+            // Mono reports the dead socket as a timeout: EjecutarSQL rebuilds the channel but does
+            // not repeat the statement.
+            Assert.Throws<COMException>(() => ks.EjecutarSQL(new object[] { "select 1" }, out rows, out error));
             Assert.Equal(1, ks.EjecutarSQL(new object[] { "select 1" }, out rows, out error));
             Stop();
             Start();
