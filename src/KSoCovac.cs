@@ -632,12 +632,16 @@ namespace KSoCovacBD
 
         /// <summary>
         /// Stores both values so InicializaServer can rebuild the channel later, then replaces the
-        /// current proxy. The previous proxy is not closed here.
+        /// current proxy. The previous proxy, usually faulted, is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKSoCovacWCF>(valueA, valueB).Channel;
         }
 
