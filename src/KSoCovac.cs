@@ -19,7 +19,7 @@ namespace KSoCovacBD
     [Guid("7CE10E9C-6849-4CEB-936A-EC57381C104B")]
     public interface IKSoCovac
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -50,7 +50,7 @@ namespace KSoCovacBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA, g_valueB;
+        private string g_host, g_port;
 
         /// <summary>
         /// Rebuilds the proxy and replays the last login. It assumes Set_Appserver and ProgramLogin
@@ -59,7 +59,7 @@ namespace KSoCovacBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin reports communication and timeout failures as a result of 0, not 1, so
             // a reconnect that cannot reach the server still returns normally here and the retry
             // that follows does the failing.
@@ -634,15 +634,15 @@ namespace KSoCovacBD
         /// Stores both values so InicializaServer can rebuild the channel later, then replaces the
         /// current proxy. The previous proxy, usually faulted, is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKSoCovacWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSoCovacWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
