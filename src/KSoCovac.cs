@@ -93,13 +93,12 @@ namespace KSoCovacBD
                 // call also fails, its exception leaves this method unwrapped, because it is
                 // thrown from inside a catch block.
                 InicializaServer();
-                object data1;
-                data1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (data1 == null)
+                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (data == null)
                 {
                     return DBNull.Value;
                 }
-                return data1;
+                return data;
             }
             catch (TimeoutException TEX)
             {
@@ -371,9 +370,8 @@ namespace KSoCovacBD
                 // This must stay ahead of the call so the data is kept even when the login itself
                 // fails.
                 g_data_in = p_data_in;
-                object[] pDataXX = (object[])p_data_in;
                 object[] pDataOUT;
-                int res = com.ProgramLogin(pDataXX, out pDataOUT, out p_txtError);
+                int res = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return res;
             }
@@ -506,9 +504,8 @@ namespace KSoCovacBD
         {
             try
             {
-                object[] pArrProgramaX = (object[])pArrPrograma;
                 object[] pDataOUTX;
-                com.BuscarPathProgramaArreglo(pArrProgramaX, pStParams, pStTipUsua, pStCodUsua, out pDataOUTX);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTX);
                 pDataOUT = pDataOUTX;
                 return;
             }
@@ -539,9 +536,7 @@ namespace KSoCovacBD
         {
             try
             {
-                object[] pDataXX = (object[])pDataIN;
-                int res = com.GenerarRMT(pDataXX);
-                return res;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -570,10 +565,7 @@ namespace KSoCovacBD
         {
             try
             {
-                object[] pDataXX = (object[])pDataIN;
-
-                com.AsignaEmpresa(pDataXX);
-
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -597,9 +589,8 @@ namespace KSoCovacBD
         {
             try
             {
-                object[] pDataXX = (object[])pDataIN;
                 object[] pDataOUTX;
-                int res = com.EjecutarSQL(pDataXX, out pDataOUTX, out pStError);
+                int res = com.EjecutarSQL((object[])pDataIN, out pDataOUTX, out pStError);
                 pDataOUT = pDataOUTX;
                 return res;
             }
@@ -611,9 +602,8 @@ namespace KSoCovacBD
             {
                 // The retry casts pDataIN again and resends the same SQL input over a new session.
                 InicializaServer();//se reprogramo controlar exception y volver a solicitar datos para tener la nueva instancia del server
-                object[] pDataXX = (object[])pDataIN;
                 object[] pDataOUTX;
-                int res = com.EjecutarSQL(pDataXX, out pDataOUTX, out pStError);
+                int res = com.EjecutarSQL((object[])pDataIN, out pDataOUTX, out pStError);
                 pDataOUT = pDataOUTX;
                 return res;
             }
